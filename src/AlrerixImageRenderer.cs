@@ -77,6 +77,9 @@ public class AlrerixImageRenderer : MonoBehaviour
 
         int iFullImageHeight = GetPageHeight() * iPageCountCounted + iImagesHeight;
 
+        if (OnImageBytesGenerated != null)
+            OnImageBytesGenerated(imageBytes, GetPageWidth(), iFullImageHeight);
+
         // Output goes into a subfolder named after the document, inside its "_ALL" folder.
         string strBinaryDirectory = fileInfo.strFullDirPath + fileInfo.strFileName + "/";
         if (!Directory.Exists(strBinaryDirectory))

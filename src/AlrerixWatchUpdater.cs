@@ -28,6 +28,11 @@ public class AlrerixWatchUpdater : MonoBehaviour
 
     public TextMeshProUGUI watchVersionText;
 
+    /// <summary>
+    /// The update server's address, set in the scene; the paths /AlrerixOS/... follow it.
+    /// </summary>
+    public string strUpdateServerAddress = "https://alrerix.example";
+
     Coroutine watchUpdaterCoroutine;
     private void Start()
     {
@@ -217,7 +222,7 @@ public class AlrerixWatchUpdater : MonoBehaviour
         iEqualIndex = strZSeriString.IndexOf('=') + 1;
         string strVZeriVersionNumber = strZSeriString.Substring(iEqualIndex, strZSeriString.Length - iEqualIndex);
 
-        string strWWWPathSoft = "https://alrerix.example/AlrerixOS/" + strVHARDVersionNumber + "/vsoft.txt";
+        string strWWWPathSoft = strUpdateServerAddress + "/AlrerixOS/" + strVHARDVersionNumber + "/vsoft.txt";
 
         float fSoftNrInDKB = 0;
         if (!float.TryParse(strVSoftVersionNumber, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fSoftNrInDKB))
@@ -326,7 +331,7 @@ public class AlrerixWatchUpdater : MonoBehaviour
                         }
 
 
-                        string strSdContentPathWWW = "https://www.alrerix.example/AlrerixOS/" + strVHARDVersionNumber + "/" + string.Format(CultureInfo.InvariantCulture, "{0}", serverData.SoftVersion) + "/SD/SD.zip";
+                        string strSdContentPathWWW = strUpdateServerAddress + "/AlrerixOS/" + strVHARDVersionNumber + "/" + string.Format(CultureInfo.InvariantCulture, "{0}", serverData.SoftVersion) + "/SD/SD.zip";
                         //Download and unpack new version...
                         ShowCurrentStatusText("Pobieranie nowej wersji z serwera...", true);
                         watchUpdatingProgress.value = 0.3f;
@@ -412,7 +417,7 @@ public class AlrerixWatchUpdater : MonoBehaviour
                         }
                     }
 
-                    string strFirmwareWWPath ="https://alrerix.example/AlrerixOS/" + strVHARDVersionNumber + "/" + string.Format(CultureInfo.InvariantCulture, "{0}", serverData.SoftVersion) + "/" + strVZeriVersionNumber + "_firmware.bin";
+                    string strFirmwareWWPath =strUpdateServerAddress + "/AlrerixOS/" + strVHARDVersionNumber + "/" + string.Format(CultureInfo.InvariantCulture, "{0}", serverData.SoftVersion) + "/" + strVZeriVersionNumber + "_firmware.bin";
 
                     ShowCurrentStatusText("Aktualizowanie firmware...", true);
                     watchUpdatingProgress.value = 0.8f;

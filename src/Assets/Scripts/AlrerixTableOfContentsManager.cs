@@ -177,9 +177,9 @@ namespace Assets.Scripts
             var control = TableOfContentsDisplayPanel.GetComponentsInChildren<ToCControlData>();
             var currentControl = control.FirstOrDefault(d => d.Id == _currentlyEditedMarkId);
 
+            EditTableOfContentsWindow.SetActive(true);
             if (currentControl != null)
                 EditTableOfContentsWindow.GetComponentInChildren<InputField>().text = currentControl.GetComponentInChildren<TextMeshProUGUI>().text;
-            EditTableOfContentsWindow.SetActive(true);
         }
 
         public void RequestAddingToTableOfContents(bool quickAdd)

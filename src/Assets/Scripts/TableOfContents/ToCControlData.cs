@@ -1,0 +1,25 @@
+using UnityEngine;
+
+namespace Assets.Scripts.TableOfContents
+{
+    /// <summary>
+    /// On the contents control prefab beside a mark: its buttons edit or delete that mark.
+    /// </summary>
+    public class ToCControlData : MonoBehaviour
+    {
+        public int Id;
+        public GameObject TableOfContentManager;
+
+        public void EditButtonClicked()
+        {
+            Debug.Log("Edit table of contents mark " + Id);
+            TableOfContentManager.GetComponent<AlrerixTableOfContentsManager>().ShowTableOfContentsEditWindow(Id);
+        }
+
+        public void DeleteButtonClicked()
+        {
+            Debug.Log("Delete table of contents mark " + Id);
+            TableOfContentManager.GetComponent<AlrerixTableOfContentsManager>().DeleteMark(Id);
+        }
+    }
+}
