@@ -500,6 +500,8 @@ public class Scene
         TextColors.colorButtons = ColorButtons(panel, "Color", null);
         var picker = Window("ColorPicker", TextColors.gameObject, "Any colour", 180f, 280f, false, 115f, 0f);
         ColorPicker = picker.AddComponent<ColorPicker>();
+        // The picker's window tilts as the pointer moves over the screen.
+        picker.AddComponent<TiltWindow>();
         TextColors.colorPicker = picker;
         var hex = Btn("HexColorField", picker, "Use this colour", null, 0f, -100f, 160f);
         HexColorField = hex.gameObject.AddComponent<HexColorField>();

@@ -47,16 +47,19 @@ public class AlrerixFilesManager : MonoBehaviour
     /// </summary>
     internal void CreateFile(string strDirectoryPath, string strNewFileName)
     {
-        strDirectoryPath = Path.Combine(strDirectoryPath, strNewFileName + "_ALL");
-        if (!Directory.Exists(strDirectoryPath))
-            Directory.CreateDirectory(strDirectoryPath);
+        // Mended: the loop tested File.Exists on the "_ALL" folder path (never a file), so a taken
+        // name was not numbered and File.Create emptied the existing document; it now tests the
+        // folder and the folder path is taken after the numbering.
         var iCount = 1;
         var copyDir = strNewFileName;
-        while (File.Exists(strDirectoryPath))
+        while (Directory.Exists(Path.Combine(strDirectoryPath, strNewFileName + "_ALL")))
         {
             strNewFileName = copyDir + iCount;
             iCount++;
         }
+        strDirectoryPath = Path.Combine(strDirectoryPath, strNewFileName + "_ALL");
+        if (!Directory.Exists(strDirectoryPath))
+            Directory.CreateDirectory(strDirectoryPath);
 
         // The created file is empty, so the list shows "0KB" for it.
         strNewFileName += strExt;
@@ -272,10 +275,12 @@ public class AlrerixFilesManager : MonoBehaviour
             File.Copy(fileName, fileNameNew, true);
         }
 
+        // Mended: these two copies lacked the overwrite the first loop has, so copying a document
+        // a second time threw IOException half-way (list not refreshed).
         foreach (var fileName in filesThatDidntStartWithNumber)
         {
             var fileNameCopied = fileName.Replace(directoryToCopy, destinationDirectory);
-            File.Copy(fileName, fileNameCopied);
+            File.Copy(fileName, fileNameCopied, true);
         }
 
 
@@ -288,7 +293,7 @@ public class AlrerixFilesManager : MonoBehaviour
                 string targetPath = Path.Combine(destinationDirectory,
                     "(copy)" + new DirectoryInfo(directoryPath).Name);
                 var copiedFilePath = filePath1.Replace(directoryPath, targetPath);
-                File.Copy(filePath1, copiedFilePath);
+                File.Copy(filePath1, copiedFilePath, true);
             }
         }
 

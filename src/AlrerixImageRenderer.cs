@@ -106,13 +106,15 @@ public class AlrerixImageRenderer : MonoBehaviour
 
         for (int i = 0; i < imagesPositions.Length; i++)
         {
-            int iSavedImageIndex = imagePartsSorted[i].Id;
-            if (imagePartsSorted[i].rawImage_PartDataC == null)
-                continue;
             AlrerixTextImageImporter.CImagePartSaved alrerixImage =
                 imagePartsSorted.First(img => img.GetIdString == imagesPositions[i].ImageName);
             if (alrerixImage == null || alrerixImage.rawImage_PartDataC == null)
                 continue;
+            // Mended: the number (and the skip) came from imagePartsSorted[i], the i-th part by slot,
+            // while the data came from the part named at the i-th position down the text; when the
+            // two orders differed a picture's strips went under another picture's number (and more
+            // tags than parts threw). The part found by name gives both now.
+            int iSavedImageIndex = alrerixImage.Id;
             // Each image is written as three parts, a, b and c, named by the two-digit image id;
             // id 7 gives "07a.dkl".
             string strImageIndex = iSavedImageIndex.ToString().PadLeft(2, '0') + "a.dkl";

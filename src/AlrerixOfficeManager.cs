@@ -259,6 +259,9 @@ public class AlrerixOfficeManager : MonoBehaviour
     {
         fileNameTextMesh.text = currentEditingFile.strFileName;
         fileRenameEditorDialog.SetActive(false);
+        // Mended: the state stayed E_FILE_RENAME_FROM_EDITOR, so the editor's Ctrl shortcuts
+        // stopped working after a cancelled rename.
+        eCurrentState = EDravState.E_FILE_EDITING;
     }
 
     public void FileNameRenamedEditor()

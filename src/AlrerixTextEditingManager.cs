@@ -267,6 +267,9 @@ public class AlrerixTextEditingManager : MonoBehaviour
         // Calling this again while the picker is visible closes it and removes its listeners.
         if (!colorPicker.activeInHierarchy)
         {
+            // Mended: a choice closes the panel without clearing the swatches' listeners, so they
+            // stacked and a mark colour also recoloured the text.
+            RemoveAllListeners();
             SetListeners(colorFunction);
             colorPicker.SetActive(true);
             switch (colorFunction)
@@ -665,6 +668,9 @@ public class AlrerixTextEditingManager : MonoBehaviour
                 if (!string.IsNullOrEmpty(strEndAdded) && strText[tmp_iStart] != ' ')
                 {
                     strText = strText.Insert(tmp_iStart + 1, strEndAdded);
+                    // Mended: iEnd was not moved past this insert, so the clean-up below cut the
+                    // reselected text short ("H" for "Hello").
+                    iEnd += strEndAdded.Length;
                     int iCount = 0;
                     iStart = tmp_iStart + 1 + strEndAdded.Length;
                     while (strText[iStart] == ' ')
@@ -682,8 +688,9 @@ public class AlrerixTextEditingManager : MonoBehaviour
         }
 
         System.Collections.Generic.Dictionary<int, string> allMatches = strText.AllIndexesWithValue("<b></b>");
-        allMatches = strText.AllIndexesWithValue("<i></i>");
-        allMatches = strText.AllIndexesWithValue("<u></u>");
+        // Mended: each search replaced the one before, so only "<u></u>" pairs were removed.
+        foreach (var pair in strText.AllIndexesWithValue("<i></i>")) allMatches[pair.Key] = pair.Value;
+        foreach (var pair in strText.AllIndexesWithValue("<u></u>")) allMatches[pair.Key] = pair.Value;
 
         // An empty pair such as "<b></b>" is 7 characters long. Removing one before the selection
         // shifts both ends left by 7. Removing one inside the selection shifts only the end. For
@@ -714,7 +721,10 @@ public class AlrerixTextEditingManager : MonoBehaviour
         // selection covers only the text.
         if (strText[iStart] == '<')
         {
-            for (int i = iStart; i < iEnd; i++)
+            // Mended: the search stopped at the old iEnd, before the end of an opening tag longer
+            // than the selection (font, color, mark), so the selection was left on the tag and
+            // the next format hung in FlagEraser.NewPrepare.
+            for (int i = iStart; i < strText.Length; i++)
             {
                 if (strText[i] == '>')
                 {

@@ -761,6 +761,8 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
             topTolbarCrop.SetActive(true);
             PrepareImage(imagePath, loadedTex);
         }
+        // Mended: a cancelled dialog left the flag ImportImageFromComputer set, blocking the right-click menu.
+        else imagesIntoFinalManager.editorMenu.imageEditing = false;
     }
 
     private void PrepareImage(string strImagePath, Texture2D loadedTex)
@@ -798,6 +800,8 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
         bIsClipboardImageOpened = false;
         topTolbarScale.SetActive(false);
         topTolbarCrop.SetActive(false);
+        // Mended: the flag ImportImageFromComputer set stayed on after a cancel, blocking the right-click menu.
+        imagesIntoFinalManager.editorMenu.imageEditing = false;
         EndProcessOfImageSelecting();
     }
 

@@ -30,7 +30,10 @@ public class AlrerixWatchBrowser : MonoBehaviour
     {
         watchUploader.FilesUploaded += delegate(bool loaded)
         {
-            ShowWatchFiles();
+            // Mended: with no watch the list was read from "DOC" beside the program, which threw, so
+            // an upload waiting for the watch (and its cancel) never got past this refresh.
+            if (watchUploader.IsWatchConnected())
+                ShowWatchFiles();
         };
 
         watchConnectFlag = false;

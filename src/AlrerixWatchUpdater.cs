@@ -202,7 +202,8 @@ public class AlrerixWatchUpdater : MonoBehaviour
         {
             ShowCurrentStatusText("No vsoft line i DKB... imitate it", false);
             yield return new WaitForSeconds(1);
-            strVSoftString = "vsoft=1.0";
+            // Mended: the imitated line lacked the "v" that config.dkb has (vsoft=v2.3) and that the read below skips, so it read as 0.
+            strVSoftString = "vsoft=v1.0";
         }
         if (strZSeriString == string.Empty)
         {

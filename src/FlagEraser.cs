@@ -446,8 +446,10 @@ public class FlagEraser
                     uErased = true;
                 }
             }
+            // Mended: the opening tag was removed even when no closing tag had been found to
+            // remove with it (cIndex -1), e.g. a neighbour word's "<b>" when bolding "<i>big</i>".
             if ((called == "align" && cCount <= 0)
-                || (called != "align" && cCount > 0))
+                || (called != "align" && cCount > 0 && cIndex >= 0))
             {
                 //ak na zaciatku selectu je ">", odstranit ho spolu s tagom
                 if(strText.IndexOf(">") == iStartIndex - 1)
@@ -698,7 +700,9 @@ public class FlagEraser
             }
             foreach (int item in close.Keys)
             {
-                if (item > iEndIndex)
+                // Mended: a closing tag right after the selection starts at iEndIndex and was
+                // counted on the left, so the end of a run could not be toggled off.
+                if (item >= iEndIndex)
                 {
                     rcl++;
                 }

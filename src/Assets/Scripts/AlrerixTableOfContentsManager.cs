@@ -157,7 +157,9 @@ namespace Assets.Scripts
 
             if (markData != null && control != null)
             {
-                var newCaption = EditTableOfContentsWindow.GetComponentInChildren<InputField>().text;
+                // Mended: an edited caption kept '.' and ';' (an added one loses them), so the saved
+                // "id;caption." split wrongly and reopening threw in SetTocData: the editor never opened.
+                var newCaption = Regex.Replace(EditTableOfContentsWindow.GetComponentInChildren<InputField>().text, @"\t|\n|\r|\.|;", string.Empty);
                 markData.Caption = newCaption;
                 SetTocPrefabBackground(control.gameObject, markData);
             }
@@ -477,7 +479,10 @@ namespace Assets.Scripts
                         {
                             // The coroutine resumes a frame later, so it checks again that the
                             // field is still active before using layout data.
-                            if (!MainInputField.gameObject.activeInHierarchy)
+                            // Mended: a text changed since the matches were taken left their indexes
+                            // past its end; IndexOf threw and ended this coroutine for good (no
+                            // control moved or appeared again). A match past the end now drops the pass.
+                            if (!MainInputField.gameObject.activeInHierarchy || matches[i].Index >= MainInputField.text.Length)
                             {
                                 break;
                             }

@@ -20,6 +20,9 @@ namespace Assets.Scripts.TableOfContents
         {
             Debug.Log("Delete table of contents mark " + Id);
             TableOfContentManager.GetComponent<AlrerixTableOfContentsManager>().DeleteMark(Id);
+            // The manager only creates and moves controls; the deleted mark's control goes here,
+            // else it stayed beside the text and a new mark given the same id showed its caption.
+            Destroy(gameObject);
         }
     }
 }
