@@ -131,6 +131,7 @@ public class PicturesTests : TestScene
         string file = Application.persistentDataPath + "\\clipboardImage.png";
         if (present) File.Copy(Picture("clip.png", 300, 100), file); else File.Delete(file);
         Run("set Dropdown[InsertDropdown].value 2");
+        File.Delete(file); // read already; it lies beside the data folder
         AssertEditingButtons(false);
         Assert.Equal(present ? 300 : 2, Scene.Importer.loadedImageFromPC.texture.width);
         Run("click CropButton");
@@ -139,7 +140,6 @@ public class PicturesTests : TestScene
         Run("click ImageButtons02/EditImageButton");
         Assert.Equal(Tag("02") + Doc, Text);
         AssertEditingButtons(true);
-        File.Delete(file);
     }
 
     [Theory]
