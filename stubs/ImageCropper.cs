@@ -97,23 +97,16 @@ public class ImageCropper : MonoBehaviour
     /// </summary>
     public void Crop()
     {
-        if (!isOpen)
+        CropResult callback = Close();
+        if (callback == null)
         {
             return;
         }
-        isOpen = false;
         Texture originalImage = image;
-        CropResult callback = onCropped;
-        image = null;
-        onCropped = null;
-
         Texture2D source = originalImage as Texture2D;
         if (source == null)
         {
-            if (callback != null)
-            {
-                callback(false, originalImage, null);
-            }
+            callback(false, originalImage, null);
             return;
         }
 
@@ -143,27 +136,29 @@ public class ImageCropper : MonoBehaviour
         }
 
         Debug.Log("ImageCropper: cropped " + croppedImage.width + "x" + croppedImage.height);
-        if (callback != null)
-        {
-            callback(true, originalImage, croppedImage);
-        }
+        callback(true, originalImage, croppedImage);
     }
 
     /// <summary>Closes the cropper; the callback gets a failed result without an image.</summary>
     public void Cancel()
     {
-        if (!isOpen)
-        {
-            return;
-        }
-        isOpen = false;
-        Texture originalImage = image;
-        CropResult callback = onCropped;
-        image = null;
-        onCropped = null;
+        CropResult callback = Close();
         if (callback != null)
         {
-            callback(false, originalImage, null);
+            callback(false, image, null);
         }
+    }
+
+    /// <summary>Marks the cropper closed; the callback to call, or null when it was not open.</summary>
+    private CropResult Close()
+    {
+        if (!isOpen)
+        {
+            return null;
+        }
+        isOpen = false;
+        CropResult callback = onCropped ?? delegate { };
+        onCropped = null;
+        return callback;
     }
 }
