@@ -110,9 +110,10 @@ public class EditorMenu : MonoBehaviour
 
     void Delete()
     {
-        // Leaves editing before deleting so the open file is not the one being removed.
-        BackToMenu();
+        // Deletes the document, then leaves editing without saving, so nothing is written back
+        // into its folder and the list is built again without it.
         officeManager.DeleteFileButtonClicked(officeManager.currentEditingFile);
+        officeManager.Quit();
     }
 
     public void EditSwitch(int menuPosition)

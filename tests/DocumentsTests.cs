@@ -261,7 +261,7 @@ public class DocumentsTests : TestScene
         else Run("click Alpha/DeleteButton");
 
         Assert.True(Scene.MainWindow.activeInHierarchy);
-        Assert.False(File.Exists(DocPath("Alpha")));
+        Assert.False(Directory.Exists(Path.Combine(Home, "Alpha_ALL")));
         Assert.Equal(new[] { "Beta" }, RowNames);
         Assert.Equal("Other", File.ReadAllText(DocPath("Beta")));
     }
