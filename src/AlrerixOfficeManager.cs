@@ -250,7 +250,7 @@ public class AlrerixOfficeManager : MonoBehaviour
 
     public void FileNameRenamed()
     {
-        string newFilePath = Path.Combine(currentBrowsingDirectory.strFullDirPath, strNewFileName);
+        string newFilePath = Path.Combine(currentBrowsingDirectory.strFullDirPath, strNewFileName + Path.GetExtension(oldFileNameForRename));
         filesManager.RenameFile(currentBrowsingDirectory.strFullDirPath, oldFileNameForRename, newFilePath);
         ShowWindow(EDravState.E_MAIN_WINDOW);
     }
@@ -275,7 +275,7 @@ public class AlrerixOfficeManager : MonoBehaviour
     /// </summary>
     IEnumerator RenameFileEditor()
     {
-        string newFilePath = Path.Combine(currentBrowsingDirectory.strFullDirPath, strNewFileName);
+        string newFilePath = Path.Combine(currentBrowsingDirectory.strFullDirPath, strNewFileName + Path.GetExtension(oldFileNameForRename));
         QuitEditingText(false, true, false);
         while (editWindowParent.activeInHierarchy)
         {

@@ -190,14 +190,14 @@ public class DocumentsTests : TestScene
         MakeDocument("Alpha", "Text", imagePart: true);
         Run("click Alpha/RenameButton");
         Assert.Equal("Alpha", Scene.RenameDialog.folderNameInput.text);
-        Run("type RenameFileInputField Gamma");
+        Run("type RenameFileInputField \"Plan 2.5\"");
         Run("click RenameOkButton");
 
-        string dir = Path.Combine(Home, "Gamma_ALL");
+        string dir = Path.Combine(Home, "Plan 2.5_ALL");
         Assert.False(Directory.Exists(Path.Combine(Home, "Alpha_ALL")));
-        Assert.Equal(new[] { "02.dravDoc_Img", "Gamma.dravDoc", "Gamma.dravToc", "Gamma.json" }, Names(dir));
-        Assert.Equal("page", File.ReadAllText(Path.Combine(dir, "Gamma", "01.dkb")));
-        Assert.Equal(new[] { "Gamma" }, RowNames);
+        Assert.Equal(new[] { "02.dravDoc_Img", "Plan 2.5.dravDoc", "Plan 2.5.dravToc", "Plan 2.5.json" }, Names(dir));
+        Assert.Equal("page", File.ReadAllText(Path.Combine(dir, "Plan 2.5", "01.dkb")));
+        Assert.Equal(new[] { "Plan 2.5" }, RowNames);
     }
 
     [Fact]
@@ -207,16 +207,16 @@ public class DocumentsTests : TestScene
         Run("click Alpha/EditButton");
         FileMenu(3);
         Assert.Equal("Alpha", Scene.RenameEditorDialog.folderNameInput.text);
-        Run("type RenameEditorFileNameInputField Delta");
+        Run("type RenameEditorFileNameInputField \"Plan 2.5\"");
         Run("click RenameEditorOkButton");
         Run("wait 2");
 
         Assert.True(Scene.EditWindow.activeInHierarchy);
         Assert.False(Scene.RenameEditorDialog.gameObject.activeSelf);
-        Assert.Equal("Delta", Scene.Office.fileNameTextMesh.text);
-        Assert.Equal(DocPath("Delta"), Scene.Office.currentEditingFile.strFullFilePath);
-        Assert.Equal(new[] { "Delta.dravDoc", "Delta.dravToc", "Delta.json" }, Names(Path.Combine(Home, "Delta_ALL")));
-        Assert.Equal("Text", File.ReadAllText(DocPath("Delta")));
+        Assert.Equal("Plan 2.5", Scene.Office.fileNameTextMesh.text);
+        Assert.Equal(DocPath("Plan 2.5"), Scene.Office.currentEditingFile.strFullFilePath);
+        Assert.Equal(new[] { "Plan 2.5.dravDoc", "Plan 2.5.dravToc", "Plan 2.5.json" }, Names(Path.Combine(Home, "Plan 2.5_ALL")));
+        Assert.Equal("Text", File.ReadAllText(DocPath("Plan 2.5")));
     }
 
     [Fact]
