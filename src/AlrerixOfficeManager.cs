@@ -477,6 +477,8 @@ public class AlrerixOfficeManager : MonoBehaviour
             sr.Close();
         }
 
+        // The list was built again on leaving the editor, so the row is found again by its path.
+        currentEditingFile = Array.Find(filesManager.GetCurrentFiles(), item => item.strFullFilePath == currentEditingFile.strFullFilePath);
         EditFileButtonClicked(currentEditingFile);
         yield return new WaitForEndOfFrame();
         // The caret is placed using the full clipboard length, not the truncated length, so after

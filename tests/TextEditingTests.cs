@@ -161,6 +161,11 @@ public class TextEditingTests : TestScene
         Assert.Equal(expected, Text);
         Assert.True(Scene.EditWindow.activeInHierarchy);
         Assert.False(Scene.TextEditing.pasteInProgress);
+        // The reopened document is the listed row, so its settings are saved.
+        Run("click BackgroundColorButton");
+        Run("click BackgroundColor4");
+        Run("click SaveButton");
+        Assert.Equal("{\"customBG\":true,\"bgColorNumber\":4}", File.ReadAllText(Path.Combine(DocFolder, "Letter.json")));
     }
 
     [Fact]
