@@ -107,13 +107,11 @@ public class AlrerixImageRenderer : MonoBehaviour
         for (int i = 0; i < imagesPositions.Length; i++)
         {
             AlrerixTextImageImporter.CImagePartSaved alrerixImage =
-                imagePartsSorted.First(img => img.GetIdString == imagesPositions[i].ImageName);
+                imagePartsSorted.FirstOrDefault(img => img.GetIdString == imagesPositions[i].ImageName);
             if (alrerixImage == null || alrerixImage.rawImage_PartDataC == null)
                 continue;
-            // Mended: the number (and the skip) came from imagePartsSorted[i], the i-th part by slot,
-            // while the data came from the part named at the i-th position down the text; when the
-            // two orders differed a picture's strips went under another picture's number (and more
-            // tags than parts threw). The part found by name gives both now.
+            // The part found by name gives both the number and the data, since the parts' slot
+            // order can differ from their order down the text. A tag with no part is skipped.
             int iSavedImageIndex = alrerixImage.Id;
             // Each image is written as three parts, a, b and c, named by the two-digit image id;
             // id 7 gives "07a.dkl".

@@ -212,4 +212,21 @@ public class RenderTests : TestScene
         Assert.True(File.Exists(Path.Combine(Dir("Pics"), "02c.dkl")));
         Assert.False(Scene.ProgressBar.uiProgressObj.activeSelf);
     }
+
+    [Fact]
+    public void ATagWhosePictureWasDeletedIsSkipped()
+    {
+        OpenNewDocument("Pics", "Above\\nBelow");
+        Place(Coded(), 6);
+        Run("select MainTextInputField 6 24");
+        Run("EditorMenu.EditSwitch 2");
+        Run("click ImageButtons02/DeleteImageButton");
+        Run("caret MainTextInputField 0");
+        Run("EditorMenu.EditSwitch 3");
+        Assert.StartsWith("<sprite name=\"02\">", Scene.MainText.text);
+        Run("click SaveButton");
+        Assert.Equal("[Zoom]", Info("Pics")[0]);
+        Assert.False(File.Exists(Path.Combine(Dir("Pics"), "02a.dkl")));
+        Assert.False(Scene.ProgressBar.uiProgressObj.activeSelf);
+    }
 }
