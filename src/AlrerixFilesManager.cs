@@ -47,9 +47,8 @@ public class AlrerixFilesManager : MonoBehaviour
     /// </summary>
     internal void CreateFile(string strDirectoryPath, string strNewFileName)
     {
-        // Mended: the loop tested File.Exists on the "_ALL" folder path (never a file), so a taken
-        // name was not numbered and File.Create emptied the existing document; it now tests the
-        // folder and the folder path is taken after the numbering.
+        // A name whose "_ALL" folder exists is numbered (Alpha1, Alpha2 …), so File.Create never
+        // empties an existing document; the folder path is taken after the numbering.
         var iCount = 1;
         var copyDir = strNewFileName;
         while (Directory.Exists(Path.Combine(strDirectoryPath, strNewFileName + "_ALL")))
@@ -275,8 +274,7 @@ public class AlrerixFilesManager : MonoBehaviour
             File.Copy(fileName, fileNameNew, true);
         }
 
-        // Mended: these two copies lacked the overwrite the first loop has, so copying a document
-        // a second time threw IOException half-way (list not refreshed).
+        // These copies overwrite, as the first loop does, so a document can be copied again.
         foreach (var fileName in filesThatDidntStartWithNumber)
         {
             var fileNameCopied = fileName.Replace(directoryToCopy, destinationDirectory);

@@ -259,8 +259,7 @@ public class AlrerixOfficeManager : MonoBehaviour
     {
         fileNameTextMesh.text = currentEditingFile.strFileName;
         fileRenameEditorDialog.SetActive(false);
-        // Mended: the state stayed E_FILE_RENAME_FROM_EDITOR, so the editor's Ctrl shortcuts
-        // stopped working after a cancelled rename.
+        // Back to editing, so the editor's Ctrl shortcuts work again.
         eCurrentState = EDravState.E_FILE_EDITING;
     }
 

@@ -267,8 +267,8 @@ public class AlrerixTextEditingManager : MonoBehaviour
         // Calling this again while the picker is visible closes it and removes its listeners.
         if (!colorPicker.activeInHierarchy)
         {
-            // Mended: a choice closes the panel without clearing the swatches' listeners, so they
-            // stacked and a mark colour also recoloured the text.
+            // A choice closes the panel without clearing the swatches' listeners, so they are
+            // cleared here; otherwise a mark colour would also recolour the text.
             RemoveAllListeners();
             SetListeners(colorFunction);
             colorPicker.SetActive(true);
@@ -668,8 +668,7 @@ public class AlrerixTextEditingManager : MonoBehaviour
                 if (!string.IsNullOrEmpty(strEndAdded) && strText[tmp_iStart] != ' ')
                 {
                     strText = strText.Insert(tmp_iStart + 1, strEndAdded);
-                    // Mended: iEnd was not moved past this insert, so the clean-up below cut the
-                    // reselected text short ("H" for "Hello").
+                    // iEnd moves past this insert, so the clean-up below reselects the whole text.
                     iEnd += strEndAdded.Length;
                     int iCount = 0;
                     iStart = tmp_iStart + 1 + strEndAdded.Length;
@@ -688,7 +687,7 @@ public class AlrerixTextEditingManager : MonoBehaviour
         }
 
         System.Collections.Generic.Dictionary<int, string> allMatches = strText.AllIndexesWithValue("<b></b>");
-        // Mended: each search replaced the one before, so only "<u></u>" pairs were removed.
+        // Empty pairs of all three kinds are gathered into one dictionary.
         foreach (var pair in strText.AllIndexesWithValue("<i></i>")) allMatches[pair.Key] = pair.Value;
         foreach (var pair in strText.AllIndexesWithValue("<u></u>")) allMatches[pair.Key] = pair.Value;
 
@@ -721,9 +720,8 @@ public class AlrerixTextEditingManager : MonoBehaviour
         // selection covers only the text.
         if (strText[iStart] == '<')
         {
-            // Mended: the search stopped at the old iEnd, before the end of an opening tag longer
-            // than the selection (font, color, mark), so the selection was left on the tag and
-            // the next format hung in FlagEraser.NewPrepare.
+            // The search runs to the end of the text, since an opening tag (font, color, mark)
+            // can be longer than the selection.
             for (int i = iStart; i < strText.Length; i++)
             {
                 if (strText[i] == '>')

@@ -761,7 +761,7 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
             topTolbarCrop.SetActive(true);
             PrepareImage(imagePath, loadedTex);
         }
-        // Mended: a cancelled dialog left the flag ImportImageFromComputer set, blocking the right-click menu.
+        // A cancelled dialog clears the flag ImportImageFromComputer set, which blocks the right-click menu.
         else imagesIntoFinalManager.editorMenu.imageEditing = false;
     }
 
@@ -800,7 +800,7 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
         bIsClipboardImageOpened = false;
         topTolbarScale.SetActive(false);
         topTolbarCrop.SetActive(false);
-        // Mended: the flag ImportImageFromComputer set stayed on after a cancel, blocking the right-click menu.
+        // Clears the flag ImportImageFromComputer set, which blocks the right-click menu.
         imagesIntoFinalManager.editorMenu.imageEditing = false;
         EndProcessOfImageSelecting();
     }

@@ -30,8 +30,7 @@ public class AlrerixWatchBrowser : MonoBehaviour
     {
         watchUploader.FilesUploaded += delegate(bool loaded)
         {
-            // Mended: with no watch the list was read from "DOC" beside the program, which threw, so
-            // an upload waiting for the watch (and its cancel) never got past this refresh.
+            // With no watch there is no list to read.
             if (watchUploader.IsWatchConnected())
                 ShowWatchFiles();
         };

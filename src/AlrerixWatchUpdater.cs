@@ -202,7 +202,7 @@ public class AlrerixWatchUpdater : MonoBehaviour
         {
             ShowCurrentStatusText("No vsoft line i DKB... imitate it", false);
             yield return new WaitForSeconds(1);
-            // Mended: the imitated line lacked the "v" that config.dkb has (vsoft=v2.3) and that the read below skips, so it read as 0.
+            // The imitated line has the "v" that config.dkb has (vsoft=v2.3) and that the read below skips.
             strVSoftString = "vsoft=v1.0";
         }
         if (strZSeriString == string.Empty)

@@ -446,8 +446,8 @@ public class FlagEraser
                     uErased = true;
                 }
             }
-            // Mended: the opening tag was removed even when no closing tag had been found to
-            // remove with it (cIndex -1), e.g. a neighbour word's "<b>" when bolding "<i>big</i>".
+            // The opening tag goes only with a closing tag found for it (cIndex >= 0), so a
+            // neighbour word's "<b>" stays when "<i>big</i>" is bolded.
             if ((called == "align" && cCount <= 0)
                 || (called != "align" && cCount > 0 && cIndex >= 0))
             {
@@ -700,8 +700,8 @@ public class FlagEraser
             }
             foreach (int item in close.Keys)
             {
-                // Mended: a closing tag right after the selection starts at iEndIndex and was
-                // counted on the left, so the end of a run could not be toggled off.
+                // A closing tag right after the selection starts at iEndIndex and counts on the
+                // right, so the end of a run can be toggled off.
                 if (item >= iEndIndex)
                 {
                     rcl++;

@@ -157,8 +157,8 @@ namespace Assets.Scripts
 
             if (markData != null && control != null)
             {
-                // Mended: an edited caption kept '.' and ';' (an added one loses them), so the saved
-                // "id;caption." split wrongly and reopening threw in SetTocData: the editor never opened.
+                // An edited caption loses '.' and ';' as an added one does, since the saved
+                // "id;caption." is split on them.
                 var newCaption = Regex.Replace(EditTableOfContentsWindow.GetComponentInChildren<InputField>().text, @"\t|\n|\r|\.|;", string.Empty);
                 markData.Caption = newCaption;
                 SetTocPrefabBackground(control.gameObject, markData);
@@ -479,9 +479,8 @@ namespace Assets.Scripts
                         {
                             // The coroutine resumes a frame later, so it checks again that the
                             // field is still active before using layout data.
-                            // Mended: a text changed since the matches were taken left their indexes
-                            // past its end; IndexOf threw and ended this coroutine for good (no
-                            // control moved or appeared again). A match past the end now drops the pass.
+                            // A text changed since the matches were taken can leave their indexes
+                            // past its end; such a match drops the pass.
                             if (!MainInputField.gameObject.activeInHierarchy || matches[i].Index >= MainInputField.text.Length)
                             {
                                 break;
