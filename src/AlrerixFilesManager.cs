@@ -316,6 +316,7 @@ public class AlrerixFilesManager : MonoBehaviour
 
         if (!Directory.Exists(newFileFullDirPath))
         {
+            Directory.CreateDirectory(newFileFullDirPath);
             string[] directories =
                 Directory.GetDirectories(fileInfo.strFullDirPath, "*", SearchOption.AllDirectories);
 
@@ -384,12 +385,8 @@ public class AlrerixFilesManager : MonoBehaviour
             }
         }
 
-        // The new row points into "Alrerix Office/" under the main folder and reuses the old row's
-        // date and size text.
-        AddFileToList(newName, dravOfficeManager.strOfficeMainDirPath +
-                               "Alrerix Office/" +
-                               newName + "_ALL/" + newName + strExt,
-            dravOfficeManager.strOfficeMainDirPath + "Alrerix Office/" + newName + "_ALL/",
+        // The new row points into the new folder and reuses the old row's date and size text.
+        AddFileToList(newName, newFileFullDirPath + newName + strExt, newFileFullDirPath,
             fileInfo.creationDate.text, fileInfo.fileSize.text);
     }
 }

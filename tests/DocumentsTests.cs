@@ -233,6 +233,16 @@ public class DocumentsTests : TestScene
     }
 
     [Fact]
+    public void RenameFileFromEditorCopiesANewDocumentIntoItsNewFolder()
+    {
+        NewDocument("Alpha");
+        Scene.Files.RenameFileFromEditor(Scene.Office.currentEditingFile, "Beta");
+        Assert.True(File.Exists(DocPath("Alpha")));
+        Assert.True(File.Exists(DocPath("Beta")));
+        Assert.Equal(Path.GetFullPath(DocPath("Beta")), Path.GetFullPath(Scene.Files.newFile.strFullFilePath));
+    }
+
+    [Fact]
     public void CopyFromTheListNamesTheFilesAsCopyFileDoesAndCanBeRepeated()
     {
         MakeDocument("Alpha", "Text", imagePart: true);
