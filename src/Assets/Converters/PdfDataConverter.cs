@@ -85,6 +85,7 @@ namespace Assets.Converters
                     textureToInvert.SetPixel(x, y, invertedPixel);
                 }
             }
+            textureToInvert.Apply();
 
             return textureToInvert;
         }
