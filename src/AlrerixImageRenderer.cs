@@ -70,7 +70,7 @@ public class AlrerixImageRenderer : MonoBehaviour
 
             RenderToFileAndBytes565(i, ref imageBytes, true, true);
 
-            dravProgressBar.SetProgress(((i + 1f) / iPageCount));
+            dravProgressBar.SetProgress(((float)i / iPageCount));
         }
 
         int iImagesHeight = 0;
