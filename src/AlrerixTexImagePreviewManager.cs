@@ -11,6 +11,8 @@ public class AlrerixTexImagePreviewManager : MonoBehaviour
 
     public AlrerixImageRenderer imageRenderer;
     public RawImage previewImage;
+    // The texture made for the preview shown now, destroyed when the next one replaces it.
+    private Texture2D previewTex;
     // Start is called before the first frame update
     void Start()
     {
@@ -21,10 +23,12 @@ public class AlrerixTexImagePreviewManager : MonoBehaviour
     {
         // The incoming bytes are used as raw RGB565, two bytes per pixel, so their count must be
         // iWidth * iHeight * 2.
+        if (previewTex != null)
+            Destroy(previewTex);
         var newTex = new Texture2D(iWidth, iHeight, TextureFormat.RGB565, false);
         newTex.LoadRawTextureData(imageBytes565.ToArray());
         newTex.Apply();
-        previewImage.texture = newTex;
+        previewImage.texture = previewTex = newTex;
         scrollViewContentRect.sizeDelta =
             new Vector2(scrollViewContentRect.sizeDelta.x, iHeight);
 
