@@ -174,12 +174,12 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
         {
             using (var reader = new BinaryReader(File.Open(files[i].FullName, FileMode.Open)))
             {
-                // Files are named by id, so a name that is not an integer stops the loading. Files
-                // listed after it are skipped as well.
+                // Files are named by id, so a file whose name is not an integer is skipped and the
+                // loading goes on with the next one.
                 int? id = GetIdFromFileName(files[i].FullName);
                 if (!id.HasValue)
                 {
-                    break;
+                    continue;
                 }
                 var imagePart = new CImagePartSaved(id.Value);
                 // GUI buttons are created before the binary data is loaded into the part.
