@@ -813,9 +813,14 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
         saveToWatchBtnImg.color = ColorExtensions.EnableImgColor(saveToWatchBtnImg.color);
         quitBtn.enabled = true;
         quitBtnImg.color = ColorExtensions.EnableImgColor(quitBtnImg.color);
-        // Resets the first-prepare and scaling flags so the next import starts again with
-        // cropping.
+        // Resets the first-prepare and scaling flags, and the slider's handler, so the next import
+        // starts again with cropping.
         isFirstPrepare = true;
+        if (inScalingStep)
+        {
+            loadedImageZoomSlider.onValueChanged.RemoveListener(ZoomSliderChangeScalingMode);
+            loadedImageZoomSlider.onValueChanged.AddListener(loadedImageZoomSliderValueChanged);
+        }
         inScalingStep = false;
         infoIcon.SetActive(false);
     }
