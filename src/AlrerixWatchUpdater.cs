@@ -344,10 +344,15 @@ public class AlrerixWatchUpdater : MonoBehaviour
 
                             yield return webRequest.SendWebRequest();
                             
-                            if (webRequest.isNetworkError)
+                            if (webRequest.isNetworkError || webRequest.isHttpError)
                             {
+                                watchCurrentlyUpdatingInfo.enabled = false;
+                                watchUpdateErrorInfo.enabled = true;
+                                watchUpdateErrorInfoDebug.enabled = true;
                                 ShowCurrentStatusText("Cant download zip sd content file from server.");
+                                File.Delete(downloadingPath);
                                 yield return new WaitForSeconds(1);
+                                yield break;
                             }
                             else
                             {

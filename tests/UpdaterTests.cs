@@ -162,6 +162,26 @@ public class UpdaterTests : TestScene
         Assert.Equal(before, WatchFiles());
     }
 
+    [Theory]
+    [InlineData(false)]   // SD.zip answers 404
+    [InlineData(true)]    // the server is out of reach for SD.zip only, back for the firmware
+    public void SdContentNotDownloaded_StopsWithErrorBeforeFirmware(bool networkError)
+    {
+        MakeWatch();
+        Serve("version=2.5\nreplaceFiles=1\n\nlog");
+        CheckUpdate();
+        string server = Scene.Updater.strUpdateServerAddress;
+        if (networkError) Scene.Updater.strUpdateServerAddress = "http://127.0.0.1:" + FreePort();
+        else File.Delete(Path.Combine(m_Www, "AlrerixOS", "4.0", "2.5", "SD", "SD.zip"));
+        Run("click UpdateWatchButton");
+        Scene.Updater.strUpdateServerAddress = server;
+        Run("wait 15");
+
+        Assert.Equal(new[] { "DOC/doc1/info.txt", "config.dkb" }, WatchFiles());
+        Assert.Equal("Cant download zip sd content file from server.", Status);
+        Assert.True(Scene.Updater.watchUpdateErrorInfo.enabled);
+    }
+
     [Fact]
     public void WaitsForWatch_AndImitatesMissingConfigLines()
     {
