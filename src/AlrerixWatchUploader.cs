@@ -387,9 +387,8 @@ public class AlrerixWatchUploader : MonoBehaviour
 
                 File.WriteAllText(strWatchConfigFile, string.Empty);
                 File.WriteAllLines(strWatchConfigFile, l);
-
-                savingInProces = false;
             }
+            savingInProces = false;
         }
         catch (System.Exception e)
         {

@@ -117,6 +117,7 @@ public class WatchTests : TestScene
     [Fact]
     public void SaveSettingsRewritesOnlyThePasswordAndPenLines()
     {
+        Run("AlrerixWatchUploader.SavePassword");   // no watch yet: nothing to write, the search goes on
         PlugWatch();
         Run("type WatchPasswordInputField 9876");
         Run("type PenAddressInputField 0042");
