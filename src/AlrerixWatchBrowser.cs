@@ -25,10 +25,11 @@ public class AlrerixWatchBrowser : MonoBehaviour
 
     private bool bDirectoryExplorerOpened;
 
+    private Action<bool> filesUploadedHandler;
 
     private void Start()
     {
-        watchUploader.FilesUploaded += delegate(bool loaded)
+        watchUploader.FilesUploaded += filesUploadedHandler = delegate(bool loaded)
         {
             // With no watch there is no list to read.
             if (watchUploader.IsWatchConnected())
@@ -38,12 +39,9 @@ public class AlrerixWatchBrowser : MonoBehaviour
         watchConnectFlag = false;
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
-        watchUploader.FilesUploaded -= delegate(bool loaded)
-        {
-            ShowWatchFiles();
-        };
+        watchUploader.FilesUploaded -= filesUploadedHandler;
     }
 
 
