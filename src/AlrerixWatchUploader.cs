@@ -399,7 +399,7 @@ public class AlrerixWatchUploader : MonoBehaviour
 
     /// <summary>
     /// Waits frame by frame until the search finds the watch, then copies each ticked item into DOC
-    /// on the watch.
+    /// on the watch; a watch taken away meanwhile ends the copying.
     /// </summary>
     IEnumerator LookForDeviceAndUploadToWatch(FileInfoScrollItem[] filesItems)
     {
@@ -438,6 +438,9 @@ public class AlrerixWatchUploader : MonoBehaviour
                 }
 
                 yield return new WaitForSeconds(0.1f);
+
+                if (bWatchConnected == false)
+                    break;
 
                 if (filesItems[fileIndex].bIsTicked)
                 {
