@@ -34,6 +34,7 @@ public class AlrerixWatchUpdater : MonoBehaviour
     public string strUpdateServerAddress = "https://alrerix.example";
 
     Coroutine watchUpdaterCoroutine;
+    IEnumerator watchUpdaterRoutine;
     private void Start()
     {
         mainWatchUpdaterCanvas.active = false;
@@ -50,7 +51,7 @@ public class AlrerixWatchUpdater : MonoBehaviour
         if (watchUpdaterCoroutine != null)
             StopCoroutine(watchUpdaterCoroutine);
 
-        watchUpdaterCoroutine = StartCoroutine(StartUpdatingWatch());
+        watchUpdaterCoroutine = StartCoroutine(watchUpdaterRoutine = StartUpdatingWatch());
     }
 
     struct ServerUpdateData
@@ -113,6 +114,8 @@ public class AlrerixWatchUpdater : MonoBehaviour
     public void CancelWatchUpdating()
     {
         FinishWatchUpdating();
+        // Stopping a coroutine skips its using blocks; disposing it runs them, releasing its web requests.
+        (watchUpdaterRoutine as IDisposable)?.Dispose();
     }
 
     IEnumerator WatchConnectionChecker()
