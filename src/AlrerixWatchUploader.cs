@@ -474,8 +474,8 @@ public class AlrerixWatchUploader : MonoBehaviour
 
         yield return new WaitForSeconds(0.5f);
         alrerixProgressBar.HideProgressBar();
-        // Raises the event without a null check, so it throws if no handler is attached.
-        FilesUploaded(true);
+        // With no listener left (the watch browser takes its own off when destroyed) nothing is raised.
+        FilesUploaded?.Invoke(true);
         LookForDeviceCoroutine = null;
     }
 
@@ -511,6 +511,6 @@ public class AlrerixWatchUploader : MonoBehaviour
         }
         alrerixDialogs.HideDialog();
         alrerixProgressBar.HideProgressBar();
-        FilesUploaded(true);
+        FilesUploaded?.Invoke(true);
     }
 }
