@@ -16,7 +16,10 @@ namespace Assets.Converters
             _pdfDocument = new PDFDocument(pdfFileBytes);
             // Throwing here means no instance ever holds an invalid document.
             if (!_pdfDocument.IsValid)
+            {
+                _pdfDocument.Dispose();
                 throw new InvalidPdfDocumentException();
+            }
         }
 
         public int NumberOfPages
@@ -26,10 +29,11 @@ namespace Assets.Converters
 
         public string ConvertPdfPageToText(int pageNumber)
         {
-            var page = new PDFPage(_pdfDocument, pageNumber);
-            var pageCharacterCount = page.GetTextPage().CountChars();
+            using var page = new PDFPage(_pdfDocument, pageNumber);
+            using var textPage = page.GetTextPage();
+            var pageCharacterCount = textPage.CountChars();
             // Drops NUL characters from the extracted text.
-            return page.GetTextPage().GetText(0, pageCharacterCount).Replace("\0", string.Empty);
+            return textPage.GetText(0, pageCharacterCount).Replace("\0", string.Empty);
         }
 
         public Texture2D ConvertPdfPageToTexture2D(int pageNumber, bool invert  = false, string searchPhrase = null)
@@ -38,14 +42,15 @@ namespace Assets.Converters
 
             int num = _pdfDocument.GetPageCount();
             Debug.Log("Pages: " + num);
-            var page = new PDFPage(_pdfDocument, pageNumber);
+            using var page = new PDFPage(_pdfDocument, pageNumber);
             Texture2D render = null;
 
             if (!string.IsNullOrEmpty(searchPhrase))
             {
                 // Matches are handed to the rect provider, which paints them as translucent red
                 // boxes behind the page.
-                var userFoundResults = page.GetTextPage().Search(searchPhrase, PDFSearchHandle.MatchOption.NONE, 0);
+                using var textPage = page.GetTextPage();
+                var userFoundResults = textPage.Search(searchPhrase, PDFSearchHandle.MatchOption.NONE, 0);
                 // The texture takes the page size from GetPageSize(2), truncated to whole pixels.
                 render = _pdfDocument.Renderer.RenderPageToTexture(page, 
                     (int)page.GetPageSize(2).x,
