@@ -159,9 +159,8 @@ public class FlagEraser
             iEndIndex = mainText.selectionStringFocusPosition;
             iStartIndex = mainText.selectionStringAnchorPosition;
         }
-        // A trailing space in the selection is dropped, so an empty selection at position 0 throws
-        // here.
-        if(strText[iEndIndex - 1] == ' ')
+        // A trailing space in the selection is dropped.
+        if(iEndIndex > iStartIndex && strText[iEndIndex - 1] == ' ')
         {
             iEndIndex--;
         }
@@ -169,10 +168,10 @@ public class FlagEraser
         int tagLength = iEndIndex - iStartIndex;
         strMidString = strText.Substring(iStartIndex, iEndIndex - iStartIndex);
         // Moves the start past any tags the selection begins with, e.g. "<b><i>word" starts at
-        // "w".
+        // "w"; a '<' with no '>' after it in the selection stays.
         if (strText[iStartIndex] == '<')
         {
-            while (strText[iStartIndex] == '<')
+            while (strText.IndexOf('>', iStartIndex, iEndIndex - iStartIndex) != -1 && strText[iStartIndex] == '<')
             {
                 for (int i = iStartIndex; i < iEndIndex; i++)
                 {
@@ -185,10 +184,10 @@ public class FlagEraser
             }
         }
         // Moves the end back before any tags the selection ends with, so the middle string holds
-        // only visible text.
-        if (strText[iEndIndex - 1] == '>')
+        // only visible text; a '>' with no '<' before it in the selection stays.
+        if (iEndIndex > iStartIndex && strText[iEndIndex - 1] == '>')
         {
-            while (strText[iEndIndex - 1] == '>')
+            while (strText[iEndIndex - 1] == '>' && strText.LastIndexOf('<', iEndIndex - 1, iEndIndex - 1 - iStartIndex) != -1)
             {
                 for (int i = iEndIndex - 1; i > iStartIndex; i--)
                 {
@@ -630,8 +629,8 @@ public class FlagEraser
     }
 
     /// <summary>
-    /// Widens the start leftward to a space or to just before a tag, saving the original in
-    /// iStartTemp.
+    /// Widens the start leftward to a space, to just before a tag or to the text's start, saving
+    /// the original in iStartTemp.
     /// </summary>
     private void CheckStartings()
     {
@@ -648,7 +647,7 @@ public class FlagEraser
                         iStartIndex = i;
                         break;
                     }
-                    else if (strText[i] == '<')
+                    else if (i == 0 || strText[i] == '<')
                     {
                         if (i != 0)
                         {

@@ -257,6 +257,12 @@ public class TextEditingTests : TestScene
     [InlineData("Hello <b>big</b> world", 16, 6, "Hello big world", "big")]
     [InlineData("Hello big world", 6, 10, "Hello <b>big</b> world", "big")]
     [InlineData("Hello <b>big</b> world", 0, 22, "Hello big world", "Hello big world")]
+    // a start inside the first word, a lone space after a tag or at the start, a '<' or '>' of no tag
+    [InlineData("Hello big world", 1, 5, "H<b>ello</b> big world", "ello")]
+    [InlineData("Hello <b>big</b> world", 16, 17, "Hello <b>big</b> world", "")]
+    [InlineData("\" Hello\"", 0, 1, " Hello", "")]
+    [InlineData("I <3 you", 2, 4, "I <b><3</b> you", "<3")]
+    [InlineData("a -> b", 0, 4, "<b>a -></b> b", "a ->")]
     public void BoldTagRules(string text, int start, int end, string expected, string selected)
     {
         Open(text);
@@ -264,5 +270,19 @@ public class TextEditingTests : TestScene
         Run("click BoldButton");
         Assert.Equal(expected, Text);
         Assert.Equal(selected, Selected());
+    }
+
+    [Fact]
+    public void CaretPlacedBeforeTheBoldRunsLeavesTheText()
+    {
+        Open("Hello<b>big</b> world");
+        foreach (int caret in new[] { 0, 5 })
+        {
+            Select(8, 11);
+            Scene.TextEditing.BoldSelection();
+            Scene.MainText.SelectRaw(caret, caret); // a click in the text before the bold's frame
+            StandIn.RunSeconds(0.5f);
+            Assert.Equal("Hello<b>big</b> world", Text);
+        }
     }
 }
