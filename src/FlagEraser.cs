@@ -256,8 +256,8 @@ public class FlagEraser
 
     private void FindAllTags(string called)
     {
-        // "<" + called also matches longer tags with the same prefix, e.g. "<b" matches "<br>".
-        openTags = strText.AllIndexesWithValue("<" + called);
+        // A one-letter tag is matched with its '>', so "<b" does not match "<br>".
+        openTags = strText.AllIndexesWithValue("<" + called + (called.Length == 1 ? ">" : ""));
         // Align tags are not closed in this scheme, so endTags is left from the previous call for
         // align.
         if (called != "align")
@@ -532,7 +532,7 @@ public class FlagEraser
         }
 
 
-        openTags = strText.AllIndexesWithValue("<" + called);
+        openTags = strText.AllIndexesWithValue("<" + called + (called.Length == 1 ? ">" : ""));
         if (called == "align")
         {
             inside = iListOpen.Count;
@@ -586,7 +586,7 @@ public class FlagEraser
         }
 
         // Rescanned so later outside checks see indices after the removals.
-        openTags = strText.AllIndexesWithValue("<" + called);
+        openTags = strText.AllIndexesWithValue("<" + called + (called.Length == 1 ? ">" : ""));
         if (called != "align")
         {
             endTags = strText.AllIndexesWithValue("</" + called + ">");

@@ -257,6 +257,7 @@ public class TextEditingTests : TestScene
     [InlineData("Hello <b>big</b> world", 16, 6, "Hello big world", "big")]
     [InlineData("Hello big world", 6, 10, "Hello <b>big</b> world", "big")]
     [InlineData("Hello <b>big</b> world", 0, 22, "Hello big world", "Hello big world")]
+    [InlineData("<b>one<br>two</b> x", 3, 13, "one<br>two x", "one<br>two")] // "<br>" is no "<b>"
     // a start inside the first word, a lone space after a tag or at the start, a '<' or '>' of no tag
     [InlineData("Hello big world", 1, 5, "H<b>ello</b> big world", "ello")]
     [InlineData("Hello <b>big</b> world", 16, 17, "Hello <b>big</b> world", "")]
