@@ -282,6 +282,9 @@ public class FlagEraser
         }
         tagsInside = false;
 
+        // Only bold, italic and underline may split a surrounding run; a value left from an earlier
+        // erase that added no tag would make any other tag split it too.
+        canUndoBIU = false;
         if(called == "b" || called == "i" || called == "u")
         {
             CanUndoBIU(called);

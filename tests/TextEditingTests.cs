@@ -286,4 +286,17 @@ public class TextEditingTests : TestScene
             Assert.Equal("Hello<b>big</b> world", Text);
         }
     }
+
+    [Fact]
+    public void ColourAfterJoiningTwoBoldWordsWrapsTheLastWord()
+    {
+        Open("<b>one</b> two <b>three</b> four");
+        Select(3, 22);
+        Run("click BoldButton");
+        Assert.Equal("<b>one two three</b> four", Text);
+        Select(21, 25);
+        Run("click TextColorButton");
+        Run("click Color5");
+        Assert.Equal("<b>one two three</b> <color=#FF0000>four</color>", Text);
+    }
 }
