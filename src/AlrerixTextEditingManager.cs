@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using Assets.Scripts.Images;
 using ListExtended;
 using TMPro;
@@ -675,7 +676,7 @@ public class AlrerixTextEditingManager : MonoBehaviour
                     while (strText[iStart] == ' ')
                     {
                         iCount++;
-                        iStart += iCount;
+                        iStart = tmp_iStart + 1 + strEndAdded.Length + iCount;
                     }
                     break;
                 }
@@ -693,10 +694,11 @@ public class AlrerixTextEditingManager : MonoBehaviour
 
         // An empty pair such as "<b></b>" is 7 characters long. Removing one before the selection
         // shifts both ends left by 7. Removing one inside the selection shifts only the end. For
-        // example, a pair at 3 with a selection of 10..20 gives 3..13.
+        // example, a pair at 3 with a selection of 10..20 gives 3..13. Pairs go from the last one
+        // back, so the indexes of those before it still hold.
         if (allMatches.Count > 0)
         {
-            foreach (int key in allMatches.Keys)
+            foreach (int key in allMatches.Keys.OrderByDescending(k => k))
             {
                 strText = strText.Remove(key, 7);
                 if (key < iStart)

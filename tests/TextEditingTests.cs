@@ -264,6 +264,9 @@ public class TextEditingTests : TestScene
     [InlineData("\" Hello\"", 0, 1, " Hello", "")]
     [InlineData("I <3 you", 2, 4, "I <b><3</b> you", "<3")]
     [InlineData("a -> b", 0, 4, "<b>a -></b> b", "a ->")]
+    // split out of a run with spaces around the word: both empty pairs go, the word stays selected
+    [InlineData("<b>Hello  big world</b> of words", 10, 13, "<b>Hello</b>  big <b>world</b> of words", "big")]
+    [InlineData("<b> big </b>", 4, 7, " big ", "big")]
     public void BoldTagRules(string text, int start, int end, string expected, string selected)
     {
         Open(text);
