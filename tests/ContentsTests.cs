@@ -96,7 +96,7 @@ public class ContentsTests : TestScene
         Assert.Equal("Part 12 thestart", Controls[0].GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
 
         Run("click TocControls/TocControl(Clone)/DeleteButton");
-        Assert.StartsWith("<color=#FF0000>Chapter one</color>\n", Text);
+        Assert.StartsWith("Chapter one\n", Text);
         Assert.Empty(Controls);
         Assert.Equal("", Scene.Toc.GenerateTocSaveData());
 

@@ -281,11 +281,13 @@ namespace Assets.Scripts
                 {
                     if (resultId == id)
                     {
-                        // Replace removes every copy of the opening tag text. Because the id is
-                        // part of the tag, other marks are left alone. The closing tag is removed
-                        // in a separate step, and the marked text itself stays.
-                        inputField.text = inputField.text.Replace(inputField.text.Substring(toCSearchData.StartIndex, toCSearchData.EndIndex - toCSearchData.StartIndex + 1), string.Empty);
-                        inputField.text = inputField.text.Replace(GenerateEndOfMarkString(id), string.Empty);
+                        // Replace removes every copy of the opening tag text, with the colour tag
+                        // that AcceptAddToTableOfContents put around it. Because the id is part of
+                        // the tag, other marks are left alone. The closing tag is removed in a
+                        // separate step, and the marked text itself stays.
+                        var startOfMark = inputField.text.Substring(toCSearchData.StartIndex, toCSearchData.EndIndex - toCSearchData.StartIndex + 1);
+                        inputField.text = inputField.text.Replace("<color=" + MarkColor + ">" + startOfMark, string.Empty).Replace(startOfMark, string.Empty);
+                        inputField.text = inputField.text.Replace(GenerateEndOfMarkString(id) + "</color>", string.Empty).Replace(GenerateEndOfMarkString(id), string.Empty);
                         break;
                     }
                 }
