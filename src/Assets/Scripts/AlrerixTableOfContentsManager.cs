@@ -532,8 +532,8 @@ namespace Assets.Scripts
 
         private void ClearDeadMarks(TMP_InputField inputField)
         {
-            // Closing tags are split on '"', but GenerateEndOfMarkString writes the id without
-            // quotes, so only closings holding a quoted id are parsed here.
+            // Closing tags are split on '=', so the id that GenerateEndOfMarkString writes after
+            // "Id=" is the second part.
             var matches = Regex.Matches(inputField.text, "</link Id=");
 
             foreach (Match match in matches)
@@ -541,7 +541,7 @@ namespace Assets.Scripts
                 int startIndex = match.Index;
                 int endIndex = inputField.text.IndexOf(">", startIndex, System.StringComparison.Ordinal);
                 string substring = inputField.text.Substring(startIndex, endIndex - startIndex);
-                var splicedString = substring.Split('"');
+                var splicedString = substring.Split('=');
 
                 if (splicedString.Length == 2)
                 {
@@ -550,6 +550,8 @@ namespace Assets.Scripts
                         if (_marks.All(m => m.Id != resultId))
                         {
                             inputField.text = inputField.text.Replace(GenerateEndOfMarkString(resultId), string.Empty);
+                            // The other matches' indexes are stale now; the next pass takes them.
+                            break;
                         }
                     }
                 }
