@@ -39,8 +39,9 @@ namespace ListExtended
             }
         }
 
-        // List extension allows to add items only if not contained
-        public static void AddRange<T>(this ICollection<T> target, IEnumerable<T> source)
+        // List extension allows to add items only if not contained; named apart from
+        // List<T>.AddRange, which a List would call instead
+        public static void AddMissingRange<T>(this ICollection<T> target, IEnumerable<T> source)
         {
             if (source == null)
                 return;
