@@ -480,10 +480,9 @@ public class AlrerixOfficeManager : MonoBehaviour
         currentEditingFile = Array.Find(filesManager.GetCurrentFiles(), item => item.strFullFilePath == currentEditingFile.strFullFilePath);
         EditFileButtonClicked(currentEditingFile);
         yield return new WaitForEndOfFrame();
-        // The caret is placed using the full clipboard length, not the truncated length, so after
-        // a truncated paste it can land past the inserted text.
-        textEditManager.mainTextInputField.selectionAnchorPosition = textEditManager.pastePosition + GUIUtility.systemCopyBuffer.Length;
-        textEditManager.mainTextInputField.selectionFocusPosition = textEditManager.pastePosition + GUIUtility.systemCopyBuffer.Length;
+        // The caret is placed after the inserted text, which is the clipboard cut at the limit.
+        textEditManager.mainTextInputField.selectionAnchorPosition = textEditManager.pastePosition + GUIUtility.systemCopyBuffer.Truncate(MaxCharsLimitForPasteText).Length;
+        textEditManager.mainTextInputField.selectionFocusPosition = textEditManager.pastePosition + GUIUtility.systemCopyBuffer.Truncate(MaxCharsLimitForPasteText).Length;
 
         textEditManager.mainTextInputField.ActivateInputField();
         textEditManager.OnTextMainSelected(textEditManager.mainTextInputField.text);
