@@ -458,6 +458,7 @@ public class AlrerixOfficeManager : MonoBehaviour
         }
 
         string txt;
+        string toReturn;
         using (StreamReader sr = new StreamReader(currentEditingFile.strFullFilePath))
         {
             txt = sr.ReadToEnd();
@@ -469,7 +470,7 @@ public class AlrerixOfficeManager : MonoBehaviour
             string toPaste = GUIUtility.systemCopyBuffer;
             // The saved text is read and the truncated paste is inserted at pastePosition. For
             // example, "abcdef" with the paste "XY" at position 2 gives "abXYcdef".
-            string toReturn = toPaste.Truncate(MaxCharsLimitForPasteText);
+            toReturn = toPaste.Truncate(MaxCharsLimitForPasteText);
 
             txt = txt.Insert(textEditManager.pastePosition, toReturn);
             sr.Write(txt);
@@ -480,9 +481,9 @@ public class AlrerixOfficeManager : MonoBehaviour
         currentEditingFile = Array.Find(filesManager.GetCurrentFiles(), item => item.strFullFilePath == currentEditingFile.strFullFilePath);
         EditFileButtonClicked(currentEditingFile);
         yield return new WaitForEndOfFrame();
-        // The caret is placed after the inserted text, which is the clipboard cut at the limit.
-        textEditManager.mainTextInputField.selectionAnchorPosition = textEditManager.pastePosition + GUIUtility.systemCopyBuffer.Truncate(MaxCharsLimitForPasteText).Length;
-        textEditManager.mainTextInputField.selectionFocusPosition = textEditManager.pastePosition + GUIUtility.systemCopyBuffer.Truncate(MaxCharsLimitForPasteText).Length;
+        // The caret is placed after the inserted text.
+        textEditManager.mainTextInputField.selectionAnchorPosition = textEditManager.pastePosition + toReturn.Length;
+        textEditManager.mainTextInputField.selectionFocusPosition = textEditManager.pastePosition + toReturn.Length;
 
         textEditManager.mainTextInputField.ActivateInputField();
         textEditManager.OnTextMainSelected(textEditManager.mainTextInputField.text);
