@@ -42,7 +42,6 @@ public class FlagEraser
 
     public void EraseBold(TMP_InputField mainTextInputField, string called, out TMP_InputField mainTextInput)
     {
-        mainText = null;
         mainText = mainTextInputField;
         NewPrepare();
         FindAllTags("b");
@@ -53,7 +52,6 @@ public class FlagEraser
 
     public void EraseItalic(TMP_InputField mainTextInputField ,string called, out TMP_InputField mainTextInput)
     {
-        mainText = null;
         mainText = mainTextInputField;
         NewPrepare();
         FindAllTags("i");
@@ -64,7 +62,6 @@ public class FlagEraser
 
     public void EraseUnderline(TMP_InputField mainTextInputField, string called, out TMP_InputField mainTextInput)
     {
-        mainText = null;
         mainText = mainTextInputField;
         NewPrepare();
         FindAllTags("u");
@@ -75,7 +72,6 @@ public class FlagEraser
 
     public void EraseAlignment(TMP_InputField mainTextInputField, string called, out TMP_InputField mainTextInput)
     {
-        mainText = null;
         mainText = mainTextInputField;
         NewPrepare();
         FindAllTags("align");
@@ -86,7 +82,6 @@ public class FlagEraser
 
     public void EraseLastFont(TMP_InputField mainTextInputField, string called, out TMP_InputField mainTextInput)
     {
-        mainText = null;
         mainText = mainTextInputField;
         NewPrepare();
         FindAllTags("font");
@@ -96,7 +91,6 @@ public class FlagEraser
 
     public void EraseColor(TMP_InputField mainTextInputField, string called, out TMP_InputField mainTextInput)
     {
-        mainText = null;
         mainText = mainTextInputField;
         NewPrepare();
         FindAllTags("color");
@@ -106,7 +100,6 @@ public class FlagEraser
 
     public void EraseMark(TMP_InputField mainTextInputField, string called, out TMP_InputField mainTextInput)
     {
-        mainText = null;
         mainText = mainTextInputField;
         NewPrepare();
         FindAllTags("mark");
@@ -123,7 +116,6 @@ public class FlagEraser
 
     public void EraseFontSize(TMP_InputField mainTextInputField, string called, out TMP_InputField mainTextInput)
     {
-        mainText = null;
         mainText = mainTextInputField;
         NewPrepare();
         FindAllTags("size");
@@ -133,7 +125,6 @@ public class FlagEraser
 
     public void EraseMargin(TMP_InputField mainTextInputField, int called, out TMP_InputField mainTextInput)
     {
-        mainText = null;
         mainText = mainTextInputField;
         NewPrepare();
         FindAllTags("margin");
@@ -165,7 +156,7 @@ public class FlagEraser
             iEndIndex--;
         }
 
-        int tagLength = iEndIndex - iStartIndex;
+        int selectionLength = iEndIndex - iStartIndex;
         strMidString = strText.Substring(iStartIndex, iEndIndex - iStartIndex);
         // Moves the start past any tags the selection begins with, e.g. "<b><i>word" starts at
         // "w"; a '<' with no '>' after it in the selection stays.
@@ -208,7 +199,7 @@ public class FlagEraser
 
         if(iStartIndex > 0 && strText.Substring(iEndIndex - 1, 1) == ">")
         {
-            for (int i = 0; i < tagLength; i++)
+            for (int i = 0; i < selectionLength; i++)
             {
                 if (strText.Substring((iEndIndex - i - 1), 1) == "<")
                 {
@@ -231,7 +222,6 @@ public class FlagEraser
             Dictionary<int, string> iIndexes = strText.AllIndexesWithValue(strMidString);
             for (int i = iStartIndex; i < strText.Length; i++)
             {
-                char ch = strText[i];
                 if (iIndexes.ContainsKey(i))
                 {
                     iStartIndex = i;
@@ -306,27 +296,27 @@ public class FlagEraser
         List<int> open = new List<int>(openTags.Keys);
         bool mayErase = true;
         closeIndexToErase = -1;
-        int temp = closeClosestIndex;
-        int opows = openClosestIndex;
+        int closeIndex = closeClosestIndex;
+        int openSearchEnd = openClosestIndex;
 
         if (called != "align" && closeClosestIndex >= 0)
         {
             for (int i = close.IndexOf(closeClosestIndex); i < close.Count && mayErase; i++)
             {
                 mayErase = false;
-                temp = close[i];
-                for (int j = temp; j > opows; j--)
+                closeIndex = close[i];
+                for (int j = closeIndex; j > openSearchEnd; j--)
                 {
                     if (open.Contains(j))
                     {
-                        opows = temp;
+                        openSearchEnd = closeIndex;
                         mayErase = true;
                         break;
                     }
                 }
                 if (!mayErase)
                 {
-                    closeIndexToErase = temp;
+                    closeIndexToErase = closeIndex;
                 }
             }
         }
@@ -429,8 +419,8 @@ public class FlagEraser
 
             if (called != "align" && cCount > 0 && cIndex >= 0)
             {
-                // Closing tag length is the name plus "</" and ">", e.g. 3 + 3 = 6 characters for
-                // "</b>" past cIndex... for "b" that is 4.
+                // cLength is the index just past the closing tag: cIndex plus the name plus "</"
+                // and ">", so "</b>" spans 4 characters.
                 cLength = (cIndex + called.Length + 3);
                 strText = strText.Remove(cIndex, cLength - cIndex);
                 iEndIndex = cIndex;
@@ -555,19 +545,19 @@ public class FlagEraser
         {
             foreach (int index in iListOpen)
             {
-                int zaciatok = 0;
+                int openTagLength = 0;
                 // Assumes every matched opening tag has a '>' later; otherwise this runs past the
                 // end and throws.
                 for (int i = index; true; i++)
                 {
                     if (strText[i] == '>')
                     {
-                        zaciatok = i - index + 1;
+                        openTagLength = i - index + 1;
                         break;
                     }
                 }
-                strText = strText.Remove(index, zaciatok);
-                iEndIndex -= zaciatok;
+                strText = strText.Remove(index, openTagLength);
+                iEndIndex -= openTagLength;
                 if (called == "b")
                 {
                     bErased = true;
@@ -685,19 +675,19 @@ public class FlagEraser
         bool canUndoLeft = false, canUndoRight = false;
         Dictionary<int, string> open = strText.AllIndexesWithValue("<" + called + ">");
         Dictionary<int, string> close = strText.AllIndexesWithValue("</" + called + ">");
-        int lof = 0, rof = 0;
-        int lcl = 0, rcl = 0;
+        int leftOpen = 0, rightOpen = 0;
+        int leftClose = 0, rightClose = 0;
         if (open.Count > 0)
         {
             foreach (int item in open.Keys.AsEnumerable().Reverse())
             {
                 if (item < iStartIndex)
                 {
-                    lof++;
+                    leftOpen++;
                 }
                 else
                 {
-                    rof++;
+                    rightOpen++;
                 }
             }
             foreach (int item in close.Keys)
@@ -706,18 +696,18 @@ public class FlagEraser
                 // right, so the end of a run can be toggled off.
                 if (item >= iEndIndex)
                 {
-                    rcl++;
+                    rightClose++;
                 }
                 else
                 {
-                    lcl++;
+                    leftClose++;
                 }
             }
-            if (lof > lcl)
+            if (leftOpen > leftClose)
             {
                 canUndoLeft = true;
             }
-            if (rof < rcl)
+            if (rightOpen < rightClose)
             {
                 canUndoRight = true;
             }
