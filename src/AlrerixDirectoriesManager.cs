@@ -38,10 +38,10 @@ public class AlrerixDirectoriesManager : MonoBehaviour
     public DirInfoScrollItem CreateDirectory(string strDirectoryPath, string strDirectory)
     {
         var iCount = 1;
-        var copyDir = strDirectory;
+        var baseName = strDirectory;
         while (Directory.Exists(strDirectoryPath + strDirectory))
         {
-            strDirectory = copyDir + iCount;
+            strDirectory = baseName + iCount;
             iCount++;
         }
 

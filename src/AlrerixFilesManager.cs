@@ -50,10 +50,10 @@ public class AlrerixFilesManager : MonoBehaviour
         // A name whose "_ALL" folder exists is numbered (Alpha1, Alpha2 …), so File.Create never
         // empties an existing document; the folder path is taken after the numbering.
         var iCount = 1;
-        var copyDir = strNewFileName;
+        var baseName = strNewFileName;
         while (Directory.Exists(Path.Combine(strDirectoryPath, strNewFileName + "_ALL")))
         {
-            strNewFileName = copyDir + iCount;
+            strNewFileName = baseName + iCount;
             iCount++;
         }
         strDirectoryPath = Path.Combine(strDirectoryPath, strNewFileName + "_ALL");
@@ -143,10 +143,10 @@ public class AlrerixFilesManager : MonoBehaviour
     public string LoadDocParams(string txtFilePath)
     {
         // Document settings sit next to the document as a ".json" file with the same name.
-        var tocPath = txtFilePath.Replace(strExt, paramExt);
-        if (File.Exists(tocPath))
+        var paramsPath = txtFilePath.Replace(strExt, paramExt);
+        if (File.Exists(paramsPath))
         {
-            return File.ReadAllText(tocPath);
+            return File.ReadAllText(paramsPath);
         }
 
         return string.Empty;
@@ -156,13 +156,13 @@ public class AlrerixFilesManager : MonoBehaviour
     {
         if (string.IsNullOrEmpty(data))
             return;
-        var tocPath = txtFilePath.Replace(strExt, paramExt);
-        if (!File.Exists(tocPath))
-            using (var f = File.Create(tocPath))
+        var paramsPath = txtFilePath.Replace(strExt, paramExt);
+        if (!File.Exists(paramsPath))
+            using (var f = File.Create(paramsPath))
             {
             }
 
-        using (var writer = new StreamWriter(tocPath))
+        using (var writer = new StreamWriter(paramsPath))
         {
             writer.Write(data);
             writer.Close();
@@ -208,21 +208,21 @@ public class AlrerixFilesManager : MonoBehaviour
         string changedFileName = Path.Combine(oldFilePath, newFileName + Path.GetExtension(oldFile));
         File.Move(oldFile, changedFileName);
 
-        string newJsonPath = Path.ChangeExtension(changedFileName, ".json");
-        string oldJsonPath = Path.ChangeExtension(oldFile, ".json");
+        string newJsonPath = Path.ChangeExtension(changedFileName, paramExt);
+        string oldJsonPath = Path.ChangeExtension(oldFile, paramExt);
 
         if (File.Exists(oldJsonPath))
             File.Move(oldJsonPath, newJsonPath);
 
-        string newTocPath = Path.ChangeExtension(changedFileName, ".dravToc");
-        string oldTocPath = Path.ChangeExtension(oldFile, ".dravToc");
+        string newTocPath = Path.ChangeExtension(changedFileName, tocExt);
+        string oldTocPath = Path.ChangeExtension(oldFile, tocExt);
 
         if (File.Exists(oldTocPath))
             File.Move(oldTocPath, newTocPath);
 
-        string RenamedFilenameWithoutExtension = Path.GetFileNameWithoutExtension(oldFile);
+        string oldFileNameWithoutExtension = Path.GetFileNameWithoutExtension(oldFile);
 
-        string oldPathImageFolder = Path.Combine(oldFilePath, RenamedFilenameWithoutExtension);
+        string oldPathImageFolder = Path.Combine(oldFilePath, oldFileNameWithoutExtension);
         string newPathImageFolder = Path.Combine(oldFilePath, newFileName);
 
         if (Directory.Exists(oldPathImageFolder))
@@ -240,8 +240,8 @@ public class AlrerixFilesManager : MonoBehaviour
     /// </summary>
     public void CopyFile(string directory, string filePath)
     {
-        string RenamedFilenameWithoutExtension = Path.GetFileNameWithoutExtension(filePath);
-        string newFileName = RenamedFilenameWithoutExtension + "_ALL";
+        string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(filePath);
+        string newFileName = fileNameWithoutExtension + "_ALL";
 
         string directoryToCopy = Path.Combine(directory, newFileName);
         string destinationDirectory = Path.Combine(directory, "(copy)" + newFileName);
@@ -261,21 +261,21 @@ public class AlrerixFilesManager : MonoBehaviour
         }
 
         string[] fileNames = Directory.GetFiles(directoryToCopy, "*.*", SearchOption.TopDirectoryOnly);
-        IEnumerable<string> filesStartWithNumber = fileNames.Where(f => Path.GetFileName(f).Contains("_Img") == false);
-        IEnumerable<string> filesThatDidntStartWithNumber = fileNames.Except(filesStartWithNumber);
-        foreach (string fileName in filesStartWithNumber)
+        IEnumerable<string> filesWithoutImg = fileNames.Where(f => Path.GetFileName(f).Contains("_Img") == false);
+        IEnumerable<string> imgFiles = fileNames.Except(filesWithoutImg);
+        foreach (string fileName in filesWithoutImg)
         {
-            string folderName = fileName.Replace(directoryToCopy, destinationDirectory);
-            string targetFileName = Path.GetFileName(folderName);
-            string strToTakeIfFileIsNotInRootFolder =
-                folderName.Substring(0, folderName.LastIndexOf(Path.DirectorySeparatorChar));
+            string copiedFilePath = fileName.Replace(directoryToCopy, destinationDirectory);
+            string targetFileName = Path.GetFileName(copiedFilePath);
+            string targetFolder =
+                copiedFilePath.Substring(0, copiedFilePath.LastIndexOf(Path.DirectorySeparatorChar));
             string fileNameNew =
-                Path.Combine(strToTakeIfFileIsNotInRootFolder, "(copy)" + targetFileName);
+                Path.Combine(targetFolder, "(copy)" + targetFileName);
             File.Copy(fileName, fileNameNew, true);
         }
 
         // These copies overwrite, as the first loop does, so a document can be copied again.
-        foreach (var fileName in filesThatDidntStartWithNumber)
+        foreach (var fileName in imgFiles)
         {
             var fileNameCopied = fileName.Replace(directoryToCopy, destinationDirectory);
             File.Copy(fileName, fileNameCopied, true);
@@ -286,12 +286,12 @@ public class AlrerixFilesManager : MonoBehaviour
         // above.
         foreach (var directoryPath in Directory.GetDirectories(directoryToCopy, "*", SearchOption.TopDirectoryOnly))
         {
-            foreach (var filePath1 in Directory.GetFiles(directoryPath, "*.*", SearchOption.TopDirectoryOnly))
+            foreach (var subFilePath in Directory.GetFiles(directoryPath, "*.*", SearchOption.TopDirectoryOnly))
             {
                 string targetPath = Path.Combine(destinationDirectory,
                     "(copy)" + new DirectoryInfo(directoryPath).Name);
-                var copiedFilePath = filePath1.Replace(directoryPath, targetPath);
-                File.Copy(filePath1, copiedFilePath, true);
+                var copiedFilePath = subFilePath.Replace(directoryPath, targetPath);
+                File.Copy(subFilePath, copiedFilePath, true);
             }
         }
 
@@ -345,7 +345,7 @@ public class AlrerixFilesManager : MonoBehaviour
 
             string fileNameOld;
             string newLocation;
-            string numberBeforeLastToCopy;
+            string suffixAfterOldName;
 
             foreach (string file in searchedFiles)
             {
@@ -355,16 +355,16 @@ public class AlrerixFilesManager : MonoBehaviour
                     fileNameDiff = fileNameOld.Length - fileInfo.strFileName.Length;
                     // The part after the old name is kept; for "Doc_Img3" renamed to "Book" from
                     // "Doc" this is "_Img3", giving "Book_Img3".
-                    numberBeforeLastToCopy = fileNameOld.Substring(fileInfo.strFileName.Length, fileNameDiff);
+                    suffixAfterOldName = fileNameOld.Substring(fileInfo.strFileName.Length, fileNameDiff);
                     if (file.IndexOf("ALL/" + fileInfo.strFileName + "\\") != -1)
                     {
                         newLocation = Path.Combine(newFileFullDirPath,
-                            newName + "/" + newName + numberBeforeLastToCopy);
+                            newName + "/" + newName + suffixAfterOldName);
                     }
                     else
                     {
                         newLocation = Path.Combine(newFileFullDirPath,
-                            newName + numberBeforeLastToCopy);
+                            newName + suffixAfterOldName);
                     }
                 }
                 else
