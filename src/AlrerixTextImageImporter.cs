@@ -325,17 +325,17 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
             // C is the part width snapped to a multiple of 240, never below 720. B is half of C
             // snapped, never below 480, and A is half of B snapped, never below 240. Example: a
             // width of 1000 gives C = 960, B = 480, A = 240.
-            iWidth_Size_c_HighSize = SnapTo120Val(iWidthImagePart, false);
+            iWidth_Size_c_HighSize = SnapTo240Val(iWidthImagePart, false);
             if (iWidth_Size_c_HighSize < 720)
             {
                 iWidth_Size_c_HighSize = 720;
             }
-            iWidth_Size_b_MidSize = SnapTo120Val((int)(iWidth_Size_c_HighSize * 0.5f), false);
+            iWidth_Size_b_MidSize = SnapTo240Val((int)(iWidth_Size_c_HighSize * 0.5f), false);
             if (iWidth_Size_b_MidSize < 480)
             {
                 iWidth_Size_b_MidSize = 480;
             }
-            iWidth_Size_a_LowestSize = SnapTo120Val((int)(iWidth_Size_b_MidSize * 0.5f), false);
+            iWidth_Size_a_LowestSize = SnapTo240Val((int)(iWidth_Size_b_MidSize * 0.5f), false);
             if (iWidth_Size_a_LowestSize < SnapValue)
             {
                 iWidth_Size_a_LowestSize = SnapValue;
@@ -440,7 +440,7 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
     /// Rounds down to a multiple of 240 when the remainder is under 60, otherwise rounds up. Even
     /// exact multiples are rounded up: 480 gives 720, 470 gives 480 and 500 gives 480.
     /// </summary>
-    private int SnapTo120Val(int iVal, bool bForceHigher = false)
+    private int SnapTo240Val(int iVal, bool bForceHigher = false)
     {
         // With bForceHigher set, the value is always rounded up.
         if (iVal % SnapValue < 60 && !bForceHigher)
@@ -478,10 +478,9 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
 
     private void UpdateImagePartSelecting()
     {
-        bool mouseReleased = false;
         // Selection is driven by right-button releases. The first release starts the rectangle and
         // the next release ends it.
-        mouseReleased = Input.GetMouseButtonUp(1);
+        bool mouseReleased = Input.GetMouseButtonUp(1);
         // The flag is reset here so that the release which starts a selection does not also end it
         // in the same frame.
         if (mouseReleased && !bIsImagePartSelecting)
@@ -693,7 +692,7 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
 
     public void ImportImageFromComputer240()
     {
-        fMinSelectionWidth = 240f;
+        fMinSelectionWidth = SnapValue;
         textInfoImage240.gameObject.active = true;
         textInfoImageNormal.gameObject.active = false;
         textInfoImageClipboard.gameObject.active = false;
@@ -701,17 +700,17 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
         ImageFromPCChoosen(StandaloneFileBrowser.OpenFilePanel("Open File", string.Empty, extensions, false));
     }
 
-    private void loadedImageZoomSliderValueChanged(float arg0)
+    private void loadedImageZoomSliderValueChanged(float sliderValue)
     {
         if (loadedImageFromPC.texture == null)
         {
             return;
         }
-        CurrentEditingImagePart.fZoomSliderVal = arg0;
+        CurrentEditingImagePart.fZoomSliderVal = sliderValue;
         // Maps the slider from 0 to 1 onto -1 to 1. The midpoint 0.5 shows the image at its native
         // size. 0 shrinks it to a fifth. 1 enlarges it up to 5 times, but never past 10000 pixels
         // wide.
-        float zoom = arg0 * 2f - 1f;
+        float zoom = sliderValue * 2f - 1f;
         float width = 1f;
         float height = 1f;
         float maxZoomOut = 5f;
@@ -915,14 +914,14 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
         loadedImageZoomSlider.onValueChanged.AddListener(ZoomSliderChangeScalingMode);
     }
 
-    private void ZoomSliderChangeScalingMode(float arg0)
+    private void ZoomSliderChangeScalingMode(float sliderValue)
     {
         if (loadedImageFromPC.texture == null)
         {
             return;
         }
-        CurrentEditingImagePart.fZoomSliderVal = arg0;
-        float zoom = arg0 * 2f - 1f;
+        CurrentEditingImagePart.fZoomSliderVal = sliderValue;
+        float zoom = sliderValue * 2f - 1f;
         float width = 1f;
         float height = 1f;
         float maxZoomOut = 5f;
@@ -1045,8 +1044,7 @@ public partial class AlrerixTextImageImporter : MonoBehaviour
             fImagePartSizeB.y = reader.ReadSingle();
             fImagePartSizeC.x = reader.ReadSingle();
             fImagePartSizeC.y = reader.ReadSingle();
-            int length = 0;
-            length = reader.ReadInt32();
+            int length = reader.ReadInt32();
             // A length of 0 leaves the field as it is, so a null array written by SaveToBin stays
             // null after loading.
             if (length > 0)
