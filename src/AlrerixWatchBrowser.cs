@@ -110,8 +110,7 @@ public class AlrerixWatchBrowser : MonoBehaviour
 
     private string GetCreationDate(DateTime time)
     {
-        string strTime = time.ToShortDateString() + " " + time.ToShortTimeString();
-        return strTime;
+        return time.ToShortDateString() + " " + time.ToShortTimeString();
     }
 
     /// <summary>

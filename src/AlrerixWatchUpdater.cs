@@ -98,10 +98,10 @@ public class AlrerixWatchUpdater : MonoBehaviour
 
         }
 
-        int IdentfifierForReadingChangelog = serverFile.IndexOf("\n\n");
-        if (IdentfifierForReadingChangelog < 0)
-            IdentfifierForReadingChangelog = serverFile.Length;
-        serverData.ChangeLog = serverFile.Substring(IdentfifierForReadingChangelog, serverFile.Length - IdentfifierForReadingChangelog);
+        int changeLogStart = serverFile.IndexOf("\n\n");
+        if (changeLogStart < 0)
+            changeLogStart = serverFile.Length;
+        serverData.ChangeLog = serverFile.Substring(changeLogStart, serverFile.Length - changeLogStart);
         return serverData;
     }
 

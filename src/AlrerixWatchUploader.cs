@@ -365,28 +365,28 @@ public class AlrerixWatchUploader : MonoBehaviour
 
                 string[] lines = File.ReadAllLines(strWatchConfigFile);
 
-                List<string> l = new List<string>(lines.Length);
+                List<string> newLines = new List<string>(lines.Length);
                 foreach (string line in lines)
                 {
                     // Whole lines containing these keys are replaced, so anything else on such a
                     // line is lost.
                     if (line.Contains("passw="))
                     {
-                        l.Add("passw=" + password);
+                        newLines.Add("passw=" + password);
                     }
                     else if (line.Contains("pseri="))
                     {
-                        l.Add("pseri=" + penAddress);
+                        newLines.Add("pseri=" + penAddress);
                     }
                     else
                     {
-                        l.Add(line);
+                        newLines.Add(line);
                     }
                         
                 } 
 
                 File.WriteAllText(strWatchConfigFile, string.Empty);
-                File.WriteAllLines(strWatchConfigFile, l);
+                File.WriteAllLines(strWatchConfigFile, newLines);
             }
             savingInProces = false;
         }
@@ -406,7 +406,7 @@ public class AlrerixWatchUploader : MonoBehaviour
         alrerixDialogs.ShowWaitingForWatchDialog();
         while (bWatchConnected == false)
         {
-            yield return new WaitForEndOfFrame(); ;
+            yield return new WaitForEndOfFrame();
         }
 
 
@@ -482,8 +482,8 @@ public class AlrerixWatchUploader : MonoBehaviour
     private void ReplacePolishCharsAndRemoveOther(string documentDir)
     {
         string infoTxtPath = Path.Combine(documentDir, "info.txt");
-        string[] str = File.ReadAllLines(infoTxtPath);
-        string[] replaced = SpecialCharsRemoverUtil.ReplacePolishChars(str);
+        string[] lines = File.ReadAllLines(infoTxtPath);
+        string[] replaced = SpecialCharsRemoverUtil.ReplacePolishChars(lines);
         string[] sentences = SpecialCharsRemoverUtil.RemoveStrangeChars(replaced);
 
         File.WriteAllText(infoTxtPath, string.Empty);
