@@ -458,7 +458,7 @@ public class AlrerixOfficeManager : MonoBehaviour
         }
 
         string txt;
-        string toReturn;
+        string pastedText;
         using (StreamReader sr = new StreamReader(currentEditingFile.strFullFilePath))
         {
             txt = sr.ReadToEnd();
@@ -470,9 +470,9 @@ public class AlrerixOfficeManager : MonoBehaviour
             string toPaste = GUIUtility.systemCopyBuffer;
             // The saved text is read and the truncated paste is inserted at pastePosition. For
             // example, "abcdef" with the paste "XY" at position 2 gives "abXYcdef".
-            toReturn = toPaste.Truncate(MaxCharsLimitForPasteText);
+            pastedText = toPaste.Truncate(MaxCharsLimitForPasteText);
 
-            txt = txt.Insert(textEditManager.pastePosition, toReturn);
+            txt = txt.Insert(textEditManager.pastePosition, pastedText);
             sr.Write(txt);
             sr.Close();
         }
@@ -482,8 +482,8 @@ public class AlrerixOfficeManager : MonoBehaviour
         EditFileButtonClicked(currentEditingFile);
         yield return new WaitForEndOfFrame();
         // The caret is placed after the inserted text.
-        textEditManager.mainTextInputField.selectionAnchorPosition = textEditManager.pastePosition + toReturn.Length;
-        textEditManager.mainTextInputField.selectionFocusPosition = textEditManager.pastePosition + toReturn.Length;
+        textEditManager.mainTextInputField.selectionAnchorPosition = textEditManager.pastePosition + pastedText.Length;
+        textEditManager.mainTextInputField.selectionFocusPosition = textEditManager.pastePosition + pastedText.Length;
 
         textEditManager.mainTextInputField.ActivateInputField();
         textEditManager.OnTextMainSelected(textEditManager.mainTextInputField.text);
@@ -551,8 +551,6 @@ public class AlrerixOfficeManager : MonoBehaviour
         // above is replaced.
         using (StreamWriter sr = new StreamWriter(currentEditingFile.strFullFilePath))
         {
-            string fixedText = tocManager.RemoveTocMarksFromText(textEditManager.mainTextInputField.text);
-
             txt = textEditManager.mainTextInputField.text;
             sr.Write(txt);
             sr.Close();
@@ -639,8 +637,7 @@ public class AlrerixOfficeManager : MonoBehaviour
             Debug.LogError("TableOfContentManager not set in editor!");
         }
 
-        string jsonD = currentEditingFile.fileData.SaveToJson();
-        filesManager.SaveDocParams(currentEditingFile.strFullFilePath, jsonD);
+        filesManager.SaveDocParams(currentEditingFile.strFullFilePath, currentEditingFile.fileData.SaveToJson());
 
         alrerixImageMnagaer.DocumentSaveClicked_SaveImagesDravDoc(currentEditingFile.strFullDirPath);
     }
