@@ -301,9 +301,9 @@ public class AlrerixImageRenderer : MonoBehaviour
     /// </summary>
     private byte[] generateWordFromRgbPixel(byte r, byte g, byte b)
     {
-        int r_proceeded = (int)Mathf.RoundToInt((float)r * 31 / 255);
-        int g_proceeded = (int)Mathf.RoundToInt((float)g * 63 / 255);
-        int b_proceeded = (int)Mathf.RoundToInt((float)b * 31 / 255);
+        int r_proceeded = Mathf.RoundToInt((float)r * 31 / 255);
+        int g_proceeded = Mathf.RoundToInt((float)g * 63 / 255);
+        int b_proceeded = Mathf.RoundToInt((float)b * 31 / 255);
         byte[] word = new byte[2];
         word[0] = (byte)((r_proceeded << 3) | (g_proceeded >> 3));
         word[1] = (byte)(((g_proceeded & 7) << 5) | (b_proceeded));
