@@ -225,7 +225,7 @@ public class AlrerixSpisTresciManager : MonoBehaviour
 
     }
 
-    IEnumerator SelectKurwa()
+    IEnumerator SelectMainText()
     {
         float fLineNormalized = 0.5f;
 

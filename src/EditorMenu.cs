@@ -355,9 +355,9 @@ public class EditorMenu : MonoBehaviour
         Vector2 thisSizeDelta = rightMouseButtonMenu.GetComponent<RectTransform>().sizeDelta;
         rightMouseButtonMenu.transform.position = targetPos;
 
-        Vector3 dupa = rightMouseButtonMenu.GetComponent<RectTransform>().anchoredPosition3D;
-        rightMouseButtonMenu.GetComponent<RectTransform>().anchoredPosition3D = new Vector3(dupa.x + thisSizeDelta.x / 2,
-            dupa.y - thisSizeDelta.y / 2, 0);
+        Vector3 anchoredPosition = rightMouseButtonMenu.GetComponent<RectTransform>().anchoredPosition3D;
+        rightMouseButtonMenu.GetComponent<RectTransform>().anchoredPosition3D = new Vector3(anchoredPosition.x + thisSizeDelta.x / 2,
+            anchoredPosition.y - thisSizeDelta.y / 2, 0);
 
         if (!rightMouseButtonMenu.activeInHierarchy)
         {

@@ -40,8 +40,8 @@ namespace Assets.Converters
         {
             Debug.Log("IsValid");
 
-            int num = _pdfDocument.GetPageCount();
-            Debug.Log("Pages: " + num);
+            int pageCount = _pdfDocument.GetPageCount();
+            Debug.Log("Pages: " + pageCount);
             using var page = new PDFPage(_pdfDocument, pageNumber);
             Texture2D render = null;
 

@@ -20,8 +20,8 @@ namespace Assets.Scripts
     {
         private const string TocQuickAddName = "TocQuickAdd";
         private const string MarkColor = "#FF0000";
-        private const string TocCotrolBackgroundImageName = "TocCotrolBackgroundImage";
-        private const float TocTQuickAddDelta = 1.75f;
+        private const string TocControlBackgroundImageName = "TocCotrolBackgroundImage";
+        private const float TocQuickAddDelta = 1.75f;
 
         protected internal const int YPositionCorrection = 5;
         protected internal const int TocBackgroundAdditionalHeight = 5;
@@ -226,9 +226,9 @@ namespace Assets.Scripts
             var markData = tocData.Split('.');
             foreach (var data in markData)
             {
-                var tt = data.Split(';');
-                if (tt.Length != 2) break;
-                _marks.Add(new TableOfContentMark(int.Parse(tt[0]), tt[1]));
+                var idAndCaption = data.Split(';');
+                if (idAndCaption.Length != 2) break;
+                _marks.Add(new TableOfContentMark(int.Parse(idAndCaption[0]), idAndCaption[1]));
             }
         }
 
@@ -575,7 +575,7 @@ namespace Assets.Scripts
                 var tocPopUpButtonTransform = toc.gameObject.transform.position;
                 // X comes from the quick-add button, so every control sits in one column beside
                 // it. Y stays where it was set above.
-                toc.gameObject.transform.position = new Vector3(_quickAddGameObject.transform.position.x + TocTQuickAddDelta, tocPopUpButtonTransform.y, tocPopUpButtonTransform.z);
+                toc.gameObject.transform.position = new Vector3(_quickAddGameObject.transform.position.x + TocQuickAddDelta, tocPopUpButtonTransform.y, tocPopUpButtonTransform.z);
                 toc.GetComponent<ToCControlData>().Id = id;
                 SetTocPrefabBackground(toc, markData);
                 toc.GetComponent<ToCControlData>().TableOfContentManager = gameObject;
@@ -590,7 +590,7 @@ namespace Assets.Scripts
             // that wrap to several lines stay covered.
             var preferredHeight = childTextMesh.preferredHeight + TocBackgroundAdditionalHeight;
 
-            var background = tocControl.transform.Find(TocCotrolBackgroundImageName).GetComponent<RectTransform>();
+            var background = tocControl.transform.Find(TocControlBackgroundImageName).GetComponent<RectTransform>();
             background.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, preferredHeight);
         }
 
@@ -600,7 +600,7 @@ namespace Assets.Scripts
             var toCDelta = MainTextPlaceholder.anchoredPosition3D.y - MainTextConent.anchoredPosition3D.y + YPositionCorrection;
             tocControl.GetComponent<RectTransform>().anchoredPosition3D = new Vector3(tocPopUpButtonOldPosition.x, position.y - toCDelta, tocPopUpButtonOldPosition.z);
             var tocPopUpButtonTransform = tocControl.transform.position;
-            tocControl.transform.position = new Vector3(_quickAddGameObject.transform.position.x + TocTQuickAddDelta, tocPopUpButtonTransform.y,
+            tocControl.transform.position = new Vector3(_quickAddGameObject.transform.position.x + TocQuickAddDelta, tocPopUpButtonTransform.y,
                 tocPopUpButtonTransform.z);
         }
 
