@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Documents and folders on the main window (issue 3): folders, new, open, save, quit, rename, copy, delete.
+/// Documents and folders on the main window: folders, new, open, save, quit, rename, copy, delete.
 /// </summary>
 public class DocumentsTests : TestScene
 {

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Text editing and formatting in the editor (issue 4), as a user reaches it from the host.</summary>
+/// <summary>Text editing and formatting in the editor, as a user reaches it from the host.</summary>
 public class TextEditingTests : TestScene
 {
     const string Words = "Hello <b>big</b> world of many words"; // "world" is 17..22

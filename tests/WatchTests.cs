@@ -104,7 +104,7 @@ public class WatchTests : TestScene
         Assert.Equal("0001", Scene.Uploader.penAddressInputField.text);
         Assert.Equal("v2.1", Scene.Uploader.softVersionLabel.text);
 
-        string other = Path.Combine(Drives, "OTHER");   // a config too short to read: passed over, even once mended
+        string other = Path.Combine(Drives, "OTHER");   // a config too short to read marks the drive bad: passed over, also once whole
         Unplug();
         Directory.CreateDirectory(other);
         File.WriteAllText(Path.Combine(other, "config.dkb"), "passw=12");
