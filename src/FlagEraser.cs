@@ -500,7 +500,7 @@ public class FlagEraser
         }
         
         int inside = 0;
-        int temp = iEndIndex;
+        int endBeforeRemoval = iEndIndex;
         if (iListClose.Count > 0 && iListOpen.Count > 0)
         {
             foreach (int index in iListClose.AsEnumerable().Reverse())
@@ -513,12 +513,12 @@ public class FlagEraser
                 }
                 // For non-B/I/U tags with more closers than openers inside, a closer at the very
                 // end is put back to keep outer formatting balanced.
-                if (temp == iListClose[iListClose.Count - 1] && called != "i" && called != "u" && called != "b" && iListOpen.Count < iListClose.Count)
+                if (endBeforeRemoval == iListClose[iListClose.Count - 1] && called != "i" && called != "u" && called != "b" && iListOpen.Count < iListClose.Count)
                 {
                     strText = strText.Insert(iEndIndex, "</" + called + ">");
                     inside--;
                     iEndIndex += (called.Length + 3);
-                    temp = strText.Length + 1;
+                    endBeforeRemoval = strText.Length + 1;
                 }
             }
             iListClose.Clear();
@@ -721,11 +721,11 @@ public class FlagEraser
     /// </summary>
     private bool HasCalledTag(string called)
     {
-        int temp = iStartIndex;
+        int checkIndex = iStartIndex;
         Dictionary<int, string> open = strText.AllIndexesWithValue("<" + called);
         if (open.Count > 0)
         {
-            while (strText[temp-1] == '>')
+            while (strText[checkIndex-1] == '>')
             {
                 foreach (var item in open.Keys)
                 {
@@ -737,7 +737,7 @@ public class FlagEraser
                         }
                         else
                         {
-                            temp = item;
+                            checkIndex = item;
                             break;
                         }
                         
