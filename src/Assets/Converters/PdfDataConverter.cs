@@ -40,8 +40,7 @@ namespace Assets.Converters
         {
             Debug.Log("IsValid");
 
-            int pageCount = _pdfDocument.GetPageCount();
-            Debug.Log("Pages: " + pageCount);
+            Debug.Log("Pages: " + NumberOfPages);
             using var page = new PDFPage(_pdfDocument, pageNumber);
             Texture2D render = null;
 
